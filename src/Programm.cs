@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -129,7 +130,7 @@ internal static class Programm
                     + "move /y \"" + datei + "\" \"" + datei + ".alt\" >nul\r\n"
                     + "move /y \"" + temp + "\" \"" + datei + "\" >nul\r\n"
                     + "if not exist \"" + datei + "\" move /y \"" + datei + ".alt\" \"" + datei + "\" >nul\r\n"
-                    + "start \"\" \"" + datei + "\"\r\n", Encoding.Default);
+                    + "start \"\" \"" + datei + "\"\r\n", Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
             Process.Start(new ProcessStartInfo("cmd.exe", "/c \"" + cmd + "\"") { CreateNoWindow = true, UseShellExecute = false, WorkingDirectory = ordner });
             return true;
         }
