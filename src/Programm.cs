@@ -55,11 +55,11 @@ internal static class Programm
             List<string> zeilen = new List<string>();
             try
             {
-                bool x;
-                List<UpdateDatei> liste = Aktualisierung.Fehlend(ordner, cfg.Website, out x);
+                bool abgelehnt;
+                List<UpdateDatei> liste = Aktualisierung.Fehlend(ordner, cfg.Website, out abgelehnt);
                 zeilen.Add("fehlend " + liste.Count);
-                Aktualisierung.Laden(ordner, liste, delegate(long a, long b, string n) { });
-                zeilen.Add("danach fehlend " + Aktualisierung.Fehlend(ordner, cfg.Website, out x).Count);
+                Aktualisierung.Laden(ordner, liste, delegate(long fertig, long gesamt, string datei) { });
+                zeilen.Add("danach fehlend " + Aktualisierung.Fehlend(ordner, cfg.Website, out abgelehnt).Count);
             }
             catch (Exception ex)
             {
