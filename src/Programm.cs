@@ -12,9 +12,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using System.Media;
-using System.Security.Cryptography.X509Certificates;
-using System.Net.Security;
 using System.Web;
 using System.Web.Script.Serialization;
 
